@@ -26,6 +26,8 @@ namespace ZSocket.Tests
 
 		private string imei = "dev" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
+		private string input = Path.GetTempFileName();
+
 		private string output = Path.GetTempFileName();
 
 		private byte[] frame = Enumerable.Range(0, 320).Select(i => (byte)i).ToArray();
@@ -38,9 +40,8 @@ namespace ZSocket.Tests
 
 		public AVComponentTests()
 		{
-			string input = Path.GetTempFileName();
-			File.WriteAllBytes(input, this.frame);
-			Environment.SetEnvironmentVariable("ZNAUDIO_IN", input);
+			File.WriteAllBytes(this.input, this.frame);
+			Environment.SetEnvironmentVariable("ZNAUDIO_IN", this.input);
 			Environment.SetEnvironmentVariable("ZNAUDIO_OUT", this.output);
 			this.server.ApplicationMessageReceivedAsync += delegate(MqttApplicationMessageReceivedEventArgs e)
 			{
@@ -63,6 +64,8 @@ namespace ZSocket.Tests
 			this.av.ThreadState = false;
 			this.server.DisconnectAsync().Wait();
 			this.relay.Close();
+			File.Delete(this.input);
+			File.Delete(this.output);
 		}
 
 		private string Receive()

@@ -86,6 +86,7 @@ namespace AudioServer
 				{
 					Program.ids[imei] = 1000 + Program.ids.Count;
 					Console.WriteLine("login " + imei + ": id " + Program.ids[imei]);
+					Program.SendHeartbeats();
 				}
 				if (Program.ids.TryGetValue(imei, out int id))
 				{
