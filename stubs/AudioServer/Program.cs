@@ -86,7 +86,6 @@ namespace AudioServer
 				{
 					Program.ids[imei] = 1000 + Program.ids.Count;
 					Console.WriteLine("login " + imei + ": id " + Program.ids[imei]);
-					Program.SendHeartbeats();
 				}
 				if (Program.ids.TryGetValue(imei, out int id))
 				{
@@ -94,6 +93,7 @@ namespace AudioServer
 					if (text.StartsWith("IMEIL"))
 					{
 						Program.udp.Send(BitConverter.GetBytes(id), 4, from);
+						Program.SendHeartbeats();
 					}
 				}
 			}
