@@ -164,8 +164,9 @@ namespace ZSocket.Tests
 				this.Reply(1001, 0x11, 0x11);
 				return new FileInfo(this.output).Length > 0;
 			});
-			Assert.NotEmpty(File.ReadAllBytes(this.output));
-			Assert.All(File.ReadAllBytes(this.output), b => Assert.Equal(0x11, b));
+			byte[] heard = File.ReadAllBytes(this.output);
+			Assert.NotEmpty(heard);
+			Assert.All(heard, b => Assert.Equal(0x11, b));
 			Assert.True(this.av.findUserOnline("devB"));
 			this.Publish("{\"type\":\"heartbeat\",\"value\":\"7\",\"musers\":\"1003:devC\"}");
 			WaitFor(delegate()

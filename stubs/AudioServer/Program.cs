@@ -79,10 +79,11 @@ namespace AudioServer
 		private static void Received(byte[] data, IPEndPoint from)
 		{
 			string text = Encoding.UTF8.GetString(data);
-			if (text.StartsWith("IMEIL") || text.StartsWith("IMEIH"))
+			bool login = text.StartsWith("IMEIL");
+			if (login || text.StartsWith("IMEIH"))
 			{
 				string imei = text.Substring(5);
-				if (text.StartsWith("IMEIL") && !Program.ids.ContainsKey(imei) && Program.ids.Count < 9000)
+				if (login && !Program.ids.ContainsKey(imei) && Program.ids.Count < 9000)
 				{
 					Program.ids[imei] = 1000 + Program.ids.Count;
 					Console.WriteLine("login " + imei + ": id " + Program.ids[imei]);
@@ -90,7 +91,7 @@ namespace AudioServer
 				if (Program.ids.TryGetValue(imei, out int id))
 				{
 					Program.addresses[id] = from;
-					if (text.StartsWith("IMEIL"))
+					if (login)
 					{
 						Program.udp.Send(BitConverter.GetBytes(id), 4, from);
 						Program.SendHeartbeats();
@@ -105,9 +106,9 @@ namespace AudioServer
 				string imei = Program.ids.FirstOrDefault(kv => kv.Value == sender).Key;
 				if (imei != null && Program.members.TryGetValue(imei, out int senderRoom) && senderRoom == room)
 				{
-					foreach (int id in Program.LoggedIn(room).Where(id => id != sender))
+					foreach (string other in Program.LoggedIn(room).Where(other => other != imei))
 					{
-						Program.udp.Send(data.AsSpan(4), Program.addresses[id]);
+						Program.udp.Send(data.AsSpan(4), Program.addresses[Program.ids[other]]);
 					}
 				}
 			}
@@ -156,9 +157,10 @@ namespace AudioServer
 			return Program.members.Where(kv => kv.Value == room).Select(kv => kv.Key).ToList();
 		}
 
-		private static IEnumerable<int> LoggedIn(int room)
+		// The members of a room that have logged in, by imei.
+		private static IEnumerable<string> LoggedIn(int room)
 		{
-			return Program.Members(room).Where(Program.ids.ContainsKey).Select(imei => Program.ids[imei]).Where(Program.addresses.ContainsKey);
+			return Program.Members(room).Where(imei => Program.ids.ContainsKey(imei) && Program.addresses.ContainsKey(Program.ids[imei]));
 		}
 
 		private static void Stop(string imei)
@@ -170,8 +172,7 @@ namespace AudioServer
 		{
 			foreach (KeyValuePair<string, int> member in Program.members.ToList())
 			{
-				int self = Program.ids.TryGetValue(member.Key, out int id) ? id : -1;
-				string musers = string.Join(",", Program.LoggedIn(member.Value).Where(other => other != self).Select(other => other + ":" + Program.ids.First(kv => kv.Value == other).Key));
+				string musers = string.Join(",", Program.LoggedIn(member.Value).Where(other => other != member.Key).Select(other => Program.ids[other] + ":" + other));
 				string json = "{\"type\":\"heartbeat\",\"value\":\"" + member.Value + "\",\"musers\":\"" + musers + "\"}";
 				Program.mqtt.PublishStringAsync("audio/" + member.Key, json).Wait();
 			}
