@@ -21,7 +21,6 @@ namespace Example
 			}
 			av.closeOpenAudio();
 			av.CancelAV();
-			av.ThreadState = false;
 		}
 	}
 }

@@ -70,8 +70,9 @@ namespace ZSocket
 			try
 			{
 				// Stopping the loop first keeps the login thread from sending on the socket that
-				// closeClient disposes below.
+				// closeClient disposes below; the watchdog thread ends too.
 				base.startThread = false;
+				this.ThreadState = false;
 				MQTTUtils.close();
 				if (this.audioInput != null)
 				{

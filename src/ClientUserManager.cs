@@ -24,17 +24,20 @@ namespace ZSocket
 		{
 			try
 			{
-			    foreach(KeyValuePair<int,ClientUser> kp in cUserList)
-                {
-                    // deviceCode must not be null, or Equals throws and false is returned.
-                    bool hasuser = deviceCode.Equals(kp.Value.device_code);
-                    if (hasuser)
-                    {
-                        bool online = kp.Value.getDeviceOnline;
-                        Console.WriteLine("[deviceCode]:online:[" + (online ? "true" : "false") + "]");
-                        return online;
-                    }
-                }
+				lock (ClientUserManager.locks)
+				{
+				    foreach(KeyValuePair<int,ClientUser> kp in cUserList)
+	                {
+	                    // deviceCode must not be null, or Equals throws and false is returned.
+	                    bool hasuser = deviceCode.Equals(kp.Value.device_code);
+	                    if (hasuser)
+	                    {
+	                        bool online = kp.Value.getDeviceOnline;
+	                        Console.WriteLine("[deviceCode]:online:[" + (online ? "true" : "false") + "]");
+	                        return online;
+	                    }
+	                }
+				}
 			}
 			catch (Exception ex)
 			{
@@ -95,27 +98,30 @@ namespace ZSocket
 		{
 			try
 			{
-				bool flag = this.cUserList != null && this.cUserList.Count > 0;
-				if (flag)
+				lock (ClientUserManager.locks)
 				{
-					// The outer loop closes each player again once per entry; Close sets fields
-					// and is called repeatedly.
-					for (int i = 0; i < this.cUserList.Count; i++)
+					bool flag = this.cUserList != null && this.cUserList.Count > 0;
+					if (flag)
 					{
-						foreach (KeyValuePair<int, ClientUser> current in this.cUserList)
+						// The outer loop closes each player again once per entry; Close sets fields
+						// and is called repeatedly.
+						for (int i = 0; i < this.cUserList.Count; i++)
 						{
-							ClientUser value = current.Value;
-							bool flag2 = value != null;
-							if (flag2)
+							foreach (KeyValuePair<int, ClientUser> current in this.cUserList)
 							{
-								value.Close();
-								value = null;
+								ClientUser value = current.Value;
+								bool flag2 = value != null;
+								if (flag2)
+								{
+									value.Close();
+									value = null;
+								}
 							}
 						}
+						// Both maps are emptied together to keep their keys in line.
+						this.cUserList.Clear();
+						this.usersAudioArgs.Clear();
 					}
-					// Both maps are emptied together to keep their keys in line.
-					this.cUserList.Clear();
-					this.usersAudioArgs.Clear();
 				}
 			}
 			catch
@@ -131,13 +137,16 @@ namespace ZSocket
 		{
 			try
 			{
-				int key = SocketUtils.DecodeUserId(ref data);
-				bool flag = this.usersAudioArgs.ContainsKey(key);
-				if (flag)
+				lock (ClientUserManager.locks)
 				{
-					byte[] array = new byte[data.Length - 4];
-					Array.Copy(data, 4, array, 0, array.Length);
-					this.usersAudioArgs[key](array);
+					int key = SocketUtils.DecodeUserId(ref data);
+					bool flag = this.usersAudioArgs.ContainsKey(key);
+					if (flag)
+					{
+						byte[] array = new byte[data.Length - 4];
+						Array.Copy(data, 4, array, 0, array.Length);
+						this.usersAudioArgs[key](array);
+					}
 				}
 			}
 			catch

@@ -66,7 +66,16 @@ namespace ZSocket
 					bool flag2 = array != null;
 					if (flag2)
 					{
-						this.udpClient?.Send(array, array.Length, this.server);
+						// A failed send, or one on the socket that closeClient has just disposed, is
+						// printed and the loop goes on; only startThread ends it.
+						try
+						{
+							this.udpClient?.Send(array, array.Length, this.server);
+						}
+						catch (Exception ex)
+						{
+							Console.WriteLine("error:" + ex.Message);
+						}
 					}
 					Thread.Sleep(5000);
 				}
@@ -140,6 +149,7 @@ namespace ZSocket
 		{
 			try
 			{
+				this.startThread = false;
 				this.UserID = -1;
 				bool flag = this.udpClient != null;
 				if (flag)

@@ -61,7 +61,6 @@ namespace ZSocket.Tests
 		public void Dispose()
 		{
 			this.av.CancelAV();
-			this.av.ThreadState = false;
 			this.server.DisconnectAsync().Wait();
 			this.relay.Close();
 			File.Delete(this.input);
@@ -209,6 +208,7 @@ namespace ZSocket.Tests
 			this.av.connectUser("devB");
 			Assert.True(this.Silent());
 			Assert.Empty(this.commands);
+			Assert.False(this.av.ThreadState);
 		}
 	}
 }
