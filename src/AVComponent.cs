@@ -93,11 +93,9 @@ namespace ZSocket
 		public void MqttMsg(string json)
 		{
 			MqttMSG mqttMSG = JsonUtil.GetMqttMSG(json);
-			bool flag = mqttMSG == null;
-			if (!flag)
+			if (mqttMSG != null)
 			{
-				bool flag2 = mqttMSG.type.Equals("heartbeat");
-				if (flag2)
+				if (mqttMSG.type.Equals("heartbeat"))
 				{
 					// Records the time of the last heartbeat so threadHeartBate can drop the room
 					// after 30 seconds of silence.
@@ -105,8 +103,7 @@ namespace ZSocket
 					// value must be a decimal room number; any other text throws out of this
 					// handler.
 					int value = Convert.ToInt32(mqttMSG.value);
-					bool flag3 = base.roomId != value;
-					if (flag3)
+					if (base.roomId != value)
 					{
 						base.roomId = value;
 						Console.WriteLine("开始传递语音,房间号:" + base.roomId);
@@ -115,8 +112,7 @@ namespace ZSocket
 					// closed and new ones created.
 					this.clientUserManager.addUserClient(mqttMSG.getMUserList());
 				}
-				bool flag4 = mqttMSG.type.Equals("stop");
-				if (flag4)
+				if (mqttMSG.type.Equals("stop"))
 				{
 					// -1 stops both sending and the routing of received audio in the base class.
 					base.roomId = -1;
@@ -133,11 +129,9 @@ namespace ZSocket
 		/// </summary>
 		public void connectUser(string userImei)
 		{
-			bool flag = string.IsNullOrEmpty(userImei) || userImei.Trim().Length == 0;
-			if (!flag)
+			if (!string.IsNullOrEmpty(userImei) && userImei.Trim().Length != 0)
 			{
-				bool flag2 = userImei.Contains(",");
-				if (flag2)
+				if (userImei.Contains(","))
 				{
 					string[] array = userImei.Split(new char[]
 					{
@@ -163,8 +157,7 @@ namespace ZSocket
 
 		public void connectOneUser(string userImei)
 		{
-			bool flag = string.IsNullOrEmpty(userImei) || userImei.Trim().Length == 0;
-			if (!flag)
+			if (!string.IsNullOrEmpty(userImei) && userImei.Trim().Length != 0)
 			{
 				string json = "{'type':'connectuser','commander':'" + this.IMEI + "','user':'" + userImei + "'}";
 				MQTTUtils.Publish("audio/server", json);
@@ -173,8 +166,7 @@ namespace ZSocket
 
 		public void exitOneUser(string userImei)
 		{
-			bool flag = string.IsNullOrEmpty(userImei) || userImei.Trim().Length == 0;
-			if (!flag)
+			if (!string.IsNullOrEmpty(userImei) && userImei.Trim().Length != 0)
 			{
 				string json = "{'type':'disconnect','commander':'" + this.IMEI + "','user':'" + userImei + "'}";
 				MQTTUtils.Publish("audio/server", json);
@@ -187,14 +179,12 @@ namespace ZSocket
 			{
 				try
 				{
-					bool flag = base.roomId > 0;
-					if (flag)
+					if (base.roomId > 0)
 					{
 						// Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds since
 						// the last heartbeat.
 						long num = (DateTime.Now.Ticks - this.NextHeartBateTime) / 10000000L;
-						bool flag2 = num > 30L;
-						if (flag2)
+						if (num > 30L)
 						{
 							base.roomId = -1;
 							Console.WriteLine("停止语音传输");

@@ -53,8 +53,7 @@ namespace ZSocket
 		/// </summary>
 		public void PlayerAudio(byte[] audio)
 		{
-			bool flag = !this.isOnline;
-			if (flag)
+			if (!this.isOnline)
 			{
 				this.isOnline = true;
 				Console.WriteLine("api: " + this.device_code + " online");
@@ -67,8 +66,7 @@ namespace ZSocket
 			this.isOnline = false;
 			// Clearing the action before closing the player makes late packets do nothing.
 			this.audioDataAction = null;
-			bool flag = this.player != null;
-			if (flag)
+			if (this.player != null)
 			{
 				this.player.Close();
 			}

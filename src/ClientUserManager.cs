@@ -55,15 +55,13 @@ namespace ZSocket
 				{
 					// An empty or null list leaves the current members unchanged instead of
 					// clearing them.
-					bool flag = users == null || users.Count == 0;
-					if (!flag)
+					if (users != null && users.Count != 0)
 					{
 						// Keys are copied first so entries can be removed during the loop.
 						List<int> list = cUserList.Keys.ToList();
 						foreach (int current in list)
 						{
-							bool flag2 = !users.ContainsKey(current);
-							if (flag2)
+							if (!users.ContainsKey(current))
 							{
 								this.cUserList[current].Close();
 								this.cUserList.Remove(current);
@@ -74,9 +72,7 @@ namespace ZSocket
 						foreach (KeyValuePair<int, string> current2 in users)
 						{
 							int key = current2.Key;
-							ICollection<int> keys = this.usersAudioArgs.Keys;
-							bool flag3 = !keys.Contains(key);
-							if (flag3)
+							if (!this.usersAudioArgs.ContainsKey(key))
 							{
 								Console.WriteLine("新增用户:" + key);
 								ClientUser clientUser = new ClientUser(current2.Value);
@@ -100,8 +96,7 @@ namespace ZSocket
 			{
 				lock (ClientUserManager.locks)
 				{
-					bool flag = this.cUserList != null && this.cUserList.Count > 0;
-					if (flag)
+					if (this.cUserList != null && this.cUserList.Count > 0)
 					{
 						// The outer loop closes each player again once per entry; Close sets fields
 						// and is called repeatedly.
@@ -110,8 +105,7 @@ namespace ZSocket
 							foreach (KeyValuePair<int, ClientUser> current in this.cUserList)
 							{
 								ClientUser value = current.Value;
-								bool flag2 = value != null;
-								if (flag2)
+								if (value != null)
 								{
 									value.Close();
 									value = null;
@@ -140,8 +134,7 @@ namespace ZSocket
 				lock (ClientUserManager.locks)
 				{
 					int key = SocketUtils.DecodeUserId(ref data);
-					bool flag = this.usersAudioArgs.ContainsKey(key);
-					if (flag)
+					if (this.usersAudioArgs.ContainsKey(key))
 					{
 						byte[] array = new byte[data.Length - 4];
 						Array.Copy(data, 4, array, 0, array.Length);

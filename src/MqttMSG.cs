@@ -55,8 +55,7 @@ namespace ZSocket
 			IList<int> list = new List<int>();
 			try
 			{
-				bool flag = !string.IsNullOrEmpty(this.users) && !this.users.Trim().Length.Equals(0);
-				if (flag)
+				if (!string.IsNullOrEmpty(this.users) && this.users.Trim().Length != 0)
 				{
 					string[] array = this.users.Split(new char[]
 					{
@@ -84,8 +83,7 @@ namespace ZSocket
 			IDictionary<int, string> dictionary = new Dictionary<int, string>();
 			try
 			{
-				bool flag = !string.IsNullOrEmpty(this.musers) && !this.musers.Trim().Length.Equals(0);
-				if (flag)
+				if (!string.IsNullOrEmpty(this.musers) && this.musers.Trim().Length != 0)
 				{
 					string[] array = this.musers.Split(new char[]
 					{

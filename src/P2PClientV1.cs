@@ -54,8 +54,7 @@ namespace ZSocket
 				while (this.startThread)
 				{
 					byte[] array = null;
-					bool flag = this.UserID <= 0;
-					if (flag)
+					if (this.UserID <= 0)
 					{
 						array = SocketUtils.EncodeLogin(this.IMEI);
 					}
@@ -63,8 +62,7 @@ namespace ZSocket
 					{
 						array = SocketUtils.EncodeHeartBate(this.IMEI);
 					}
-					bool flag2 = array != null;
-					if (flag2)
+					if (array != null)
 					{
 						// A failed send, or one on the socket that closeClient has just disposed, is
 						// printed and the loop goes on; only startThread ends it.
@@ -94,14 +92,12 @@ namespace ZSocket
 				byte[] array = this.udpClient?.EndReceive(iar, ref iPEndPoint);
 				// A 4-byte datagram is the login reply carrying the assigned id; every other
 				// length is treated as audio.
-				bool flag = array != null && array.Length == 4;
-				if (flag)
+				if (array != null && array.Length == 4)
 				{
 					int num = BitConverter.ToInt32(array, 0);
 					Console.WriteLine("语音登录成功ID:" + num);
 					// Only ids from 1000 to 9999 are accepted as valid logins.
-					bool flag2 = num > 999 && num <= 9999;
-					if (flag2)
+					if (num > 999 && num <= 9999)
 					{
 						this.UserID = num;
                         LogUtils.writeMessage("audioServer_ID:" + this.UserID);
@@ -109,8 +105,7 @@ namespace ZSocket
 				}
 				else
 				{
-					bool flag3 = this.roomId != -1;
-					if (flag3)
+					if (this.roomId != -1)
 					{
 						this.RecivedData(array);
 					}
@@ -131,8 +126,7 @@ namespace ZSocket
 		{
 			// Packet layout is room id (4 bytes), user id (4 bytes), then audio, so a 320-byte
 			// frame is sent as 328 bytes.
-			bool flag = this.UserID > 0 && this.roomId > 0;
-			if (flag)
+			if (this.UserID > 0 && this.roomId > 0)
 			{
 				byte[] array = SocketUtils.Encode(this.roomId, this.UserID, audio);
 				try
@@ -151,8 +145,7 @@ namespace ZSocket
 			{
 				this.startThread = false;
 				this.UserID = -1;
-				bool flag = this.udpClient != null;
-				if (flag)
+				if (this.udpClient != null)
 				{
 					this.udpClient.Close();
 					this.udpClient.Dispose();
