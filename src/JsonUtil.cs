@@ -10,7 +10,7 @@ namespace ZSocket
 		/// </summary>
 		public static MqttMSG GetMqttMSG(string json)
 		{
-			object result = null;
+			MqttMSG result = null;
 			try
 			{
 				result = JsonConvert.DeserializeObject<MqttMSG>(json);
@@ -18,7 +18,7 @@ namespace ZSocket
 			catch
 			{
 			}
-			return (MqttMSG)result;
+			return result;
 		}
 
 		/// <summary>
@@ -26,16 +26,16 @@ namespace ZSocket
 		/// </summary>
 		public static T GetModel<T>(string content)
 		{
-			object result = null;
+			T result = default(T);
 			try
 			{
 				result = JsonConvert.DeserializeObject<T>(content);
-				return (T)((object)result);
+				return result;
 			}
 			catch
 			{
 			}
-			return (T)((object)result);
+			return result;
 		}
 	}
 }

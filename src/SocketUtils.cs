@@ -50,12 +50,10 @@ namespace ZSocket
 			try
 			{
 				byte[] bytes = Encoding.Default.GetBytes(IMEI);
-				byte[] array = new byte[bytes.Length + 5];
-				// The login header length is taken from isHeartHead; both are 5 bytes.
-				Array.Copy(SocketUtils.isLoginHead, 0, array, 0, SocketUtils.isHeartHead.Length);
-				Array.Copy(bytes, 0, array, 5, bytes.Length);
-				byte[] result2 = array;
-				result = result2;
+				byte[] array = new byte[bytes.Length + SocketUtils.isLoginHead.Length];
+				Array.Copy(SocketUtils.isLoginHead, 0, array, 0, SocketUtils.isLoginHead.Length);
+				Array.Copy(bytes, 0, array, SocketUtils.isLoginHead.Length, bytes.Length);
+				result = array;
 			}
 			catch
 			{
@@ -70,11 +68,10 @@ namespace ZSocket
 			try
 			{
 				byte[] bytes = Encoding.Default.GetBytes(IMEI);
-				byte[] array = new byte[bytes.Length + 5];
+				byte[] array = new byte[bytes.Length + SocketUtils.isHeartHead.Length];
 				Array.Copy(SocketUtils.isHeartHead, 0, array, 0, SocketUtils.isHeartHead.Length);
-				Array.Copy(bytes, 0, array, 5, bytes.Length);
-				byte[] result2 = array;
-				result = result2;
+				Array.Copy(bytes, 0, array, SocketUtils.isHeartHead.Length, bytes.Length);
+				result = array;
 			}
 			catch
 			{
@@ -94,8 +91,7 @@ namespace ZSocket
 			{
 				byte[] array = new byte[4];
 				Array.Copy(ReadBuffer, 0, array, 0, array.Length);
-				int num = BitConverter.ToInt32(array, 0);
-				result = num;
+				result = BitConverter.ToInt32(array, 0);
 			}
 			catch
 			{
