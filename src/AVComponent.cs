@@ -16,7 +16,7 @@ namespace ZSocket
 
 		private ZNAudio.ZAudioInput audioInput;
 
-		private long NextHeartBateTime = 0L;
+		private long LastHeartBateTime = 0L;
 
 		public bool ThreadState = false;
 
@@ -99,7 +99,7 @@ namespace ZSocket
 				{
 					// Records the time of the last heartbeat so threadHeartBate can drop the room
 					// after 30 seconds of silence.
-					this.NextHeartBateTime = DateTime.Now.Ticks;
+					this.LastHeartBateTime = DateTime.Now.Ticks;
 					// value must be a decimal room number; any other text throws out of this
 					// handler.
 					int value = Convert.ToInt32(mqttMSG.value);
@@ -116,7 +116,7 @@ namespace ZSocket
 				{
 					// -1 stops both sending and the routing of received audio in the base class.
 					base.roomId = -1;
-					this.NextHeartBateTime = 0L;
+					this.LastHeartBateTime = 0L;
 					this.clientUserManager.Clear();
 					Console.WriteLine("停止发送语音");
 				}
@@ -183,8 +183,8 @@ namespace ZSocket
 					{
 						// Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds since
 						// the last heartbeat.
-						long num = (DateTime.Now.Ticks - this.NextHeartBateTime) / 10000000L;
-						if (num > 30L)
+						long seconds = (DateTime.Now.Ticks - this.LastHeartBateTime) / TimeSpan.TicksPerSecond;
+						if (seconds > 30L)
 						{
 							base.roomId = -1;
 							Console.WriteLine("停止语音传输");

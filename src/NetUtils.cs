@@ -39,26 +39,22 @@ namespace ZSocket
 			TcpConnectionInformation[] activeTcpConnections = iPGlobalProperties.GetActiveTcpConnections();
 			IList<int> list = new List<int>();
 			System.Net.IPEndPoint[] array = activeTcpListeners;
-			int num;
-			for (int i = 0; i < array.Length; i = num + 1)
+			for (int i = 0; i < array.Length; i++)
 			{
 				System.Net.IPEndPoint iPEndPoint = array[i];
 				list.Add(iPEndPoint.Port);
-				num = i;
 			}
 			array = activeUdpListeners;
-			for (int i = 0; i < array.Length; i = num + 1)
+			for (int i = 0; i < array.Length; i++)
 			{
 				System.Net.IPEndPoint iPEndPoint2 = array[i];
 				list.Add(iPEndPoint2.Port);
-				num = i;
 			}
 			TcpConnectionInformation[] array2 = activeTcpConnections;
-			for (int i = 0; i < array2.Length; i = num + 1)
+			for (int i = 0; i < array2.Length; i++)
 			{
 				TcpConnectionInformation tcpConnectionInformation = array2[i];
 				list.Add(tcpConnectionInformation.LocalEndPoint.Port);
-				num = i;
 			}
 			return list;
 		}
