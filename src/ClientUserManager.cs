@@ -26,17 +26,17 @@ namespace ZSocket
 			{
 				lock (ClientUserManager.locks)
 				{
-				    foreach(KeyValuePair<int,ClientUser> kp in cUserList)
-	                {
-	                    // deviceCode must not be null, or Equals throws and false is returned.
-	                    bool hasuser = deviceCode.Equals(kp.Value.device_code);
-	                    if (hasuser)
-	                    {
-	                        bool online = kp.Value.getDeviceOnline;
-	                        Console.WriteLine("[deviceCode]:online:[" + (online ? "true" : "false") + "]");
-	                        return online;
-	                    }
-	                }
+					foreach(KeyValuePair<int,ClientUser> kp in cUserList)
+					{
+						// deviceCode must not be null, or Equals throws and false is returned.
+						bool hasuser = deviceCode.Equals(kp.Value.device_code);
+						if (hasuser)
+						{
+							bool online = kp.Value.getDeviceOnline;
+							Console.WriteLine("[deviceCode]:online:[" + (online ? "true" : "false") + "]");
+							return online;
+						}
+					}
 				}
 			}
 			catch (Exception ex)
