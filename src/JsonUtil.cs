@@ -30,7 +30,6 @@ namespace ZSocket
 			try
 			{
 				result = JsonConvert.DeserializeObject<T>(content);
-				return result;
 			}
 			catch
 			{
